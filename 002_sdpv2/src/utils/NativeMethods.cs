@@ -26,7 +26,7 @@ internal static class NativeMethods
     /// </summary>
     /// <param name="libraryHandle">IntPtr of preloaded module (returned by LoadLibrary).</param>
     [DllImport("kernel32.dll", SetLastError = true, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
-    public static extern void FreeLibrary([In] IntPtr libraryHandle);
+    public static extern bool FreeLibrary([In] IntPtr libraryHandle);
 
     /// <summary>
     /// Retrieves the address of an exported function or variable from the specified dynamic-link library (DLL).

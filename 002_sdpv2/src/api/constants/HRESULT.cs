@@ -50,7 +50,7 @@ namespace sdpv2.api.constants
         /// <returns>True if the value is an SDPv2 HRESULT, false otherwise.</returns>
         public static bool IsSDPv2HRESULT([In] int value)
         {
-            return HRESULT_FACILITY(value) == SDPV2_FACILITY;
+            return HRESULT_FACILITY(value) == HRESULT_FACILITY(SDPV2_FACILITY << 16);
         }
 
 
