@@ -15,7 +15,7 @@ LogManager.Setup().LoadConfiguration(builder => builder.ForLogger().FilterMinLev
 
 var registry = new InMemoryRegistry();
 var installer = new PLAPInstaller(registry);
-var keys = new[]
+var keys = new (RegistryHive Hive, string Path)[]
 {
   (RegistryHive.ClassesRoot, Constants.AGENT_PLAP_CLSID_REG_PATH),
   (RegistryHive.LocalMachine, $@"{Constants.CREDENTIAL_PROVIDERS_REG_PATH}\{Constants.AGENT_PLAP_CLSID}"),
@@ -26,7 +26,7 @@ bool installed = installer.InstallPLAP(args[0], args[1], args[2]);
 Console.WriteLine($"InstallPLAP: {installed}");
 if (!installed)
 {
-  Console.WriteLine($"Keys left: {keys.Count(key => registry.OpenSubKey(key.Item1, key.Item2, false) != null)}");
+  Console.WriteLine($"Keys left: {keys.Count(key => registry.OpenSubKey(key.Hive, key.Path, false) != null)}");
   return 1;
 }
 
@@ -34,8 +34,8 @@ PrintValue(RegistryHive.ClassesRoot, Constants.AGENT_PLAP_CLSID_REG_PATH, null);
 PrintValue(RegistryHive.ClassesRoot, Constants.AGENT_PLAP_CLSID_REG_PATH, Constants.AGENT_PLAP_LOGS_PATH_VALUE_NAME);
 PrintValue(RegistryHive.ClassesRoot, $@"{Constants.AGENT_PLAP_CLSID_REG_PATH}\{Constants.INPROC_SERVER32_SUBKEY}", null);
 PrintValue(RegistryHive.ClassesRoot, $@"{Constants.AGENT_PLAP_CLSID_REG_PATH}\{Constants.INPROC_SERVER32_SUBKEY}", Constants.THREADING_MODEL_VALUE_NAME);
-PrintValue(keys[1].Item1, keys[1].Item2, null);
-PrintValue(keys[2].Item1, keys[2].Item2, null);
+PrintValue(keys[1].Hive, keys[1].Path, null);
+PrintValue(keys[2].Hive, keys[2].Path, null);
 
 installer.UninstallPLAP();
 foreach (var (hive, path) in keys)

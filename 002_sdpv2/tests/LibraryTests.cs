@@ -6,7 +6,7 @@ namespace sdpv2.tests
 {
     public class LibraryTests
     {
-        private delegate int abs(int value);
+        private delegate int Abs(int value);
 
         /// <summary>A real library without the SDPv2 functions: the kernel32 stand-in built beside the tests.</summary>
         private static readonly string StandInPath = Path.Combine(AppContext.BaseDirectory, "libkernel32.dll.so");
@@ -16,14 +16,14 @@ namespace sdpv2.tests
         {
             using var helper = new LibraryHelper("libc.so.6", libraryVerificationCallback: null, logger: null);
 
-            Assert.Equal(5, helper.LoadFunction<abs>()(-5));
+            Assert.Equal(5, helper.LoadFunction<Abs>("abs")(-5));
         }
 
         [Fact]
         public void LibraryHelper_ThrowsItsOwnExceptionForEachFailure()
         {
             using var helper = new LibraryHelper("libc.so.6", libraryVerificationCallback: null, logger: null);
-            Assert.Throws<LibraryFunctionNotFoundException>(() => helper.LoadFunction<abs>("no_such_function"));
+            Assert.Throws<LibraryFunctionNotFoundException>(() => helper.LoadFunction<Abs>("no_such_function"));
 
             Assert.Throws<LibraryLoadFailedException>(() => new LibraryHelper("/no/such/library.so", libraryVerificationCallback: null, logger: null));
 
