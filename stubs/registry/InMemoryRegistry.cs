@@ -39,7 +39,6 @@ namespace registry_stub
     public void SetValue(string name, object value) => _values[name ?? string.Empty] = value;
     public void SetValue(string name, object value, RegistryValueKind valueKind) => SetValue(name, value);
 
-    public IRegistryKeyWrapper? OpenSubKey(string name) => Find(name);
     public IRegistryKeyWrapper? OpenSubKey(string name, bool writable) => Find(name);
 
     public IRegistryKeyWrapper? CreateSubKey(string name)
@@ -86,6 +85,7 @@ namespace registry_stub
     public string Name => throw new NotSupportedException();
     public int SubKeyCount => throw new NotSupportedException();
     public int ValueCount => throw new NotSupportedException();
+    public IRegistryKeyWrapper? OpenSubKey(string name) => throw new NotSupportedException();
     public void DeleteValue(string name) => throw new NotSupportedException();
     public void DeleteValue(string name, bool throwOnMissingValue) => throw new NotSupportedException();
     public void DeleteSubKey(string name) => throw new NotSupportedException();
