@@ -34,6 +34,7 @@ namespace sdpv2.api
         readonly private Func<string, bool>? _libraryVerificationCallback; // Optional library verification callback
 
         readonly private object _lockObject = new(); // Lock object for thread safety of native functions
+        readonly private ReaderWriterLockSlim _libraryCallsLock = new(); // Lets UnInitialize wait for the library calls in progress
 
         private functions.sdpv2_initializeLibrary? _initializeLibraryFunction; // Native function to initialize the SDPv2 library
         private functions.sdpv2_finalizeLibrary? _finalizeLibraryFunction; // Native function to finalize the SDPv2 library
@@ -130,9 +131,14 @@ namespace sdpv2.api
                         }
                         finally
                         {
-                            // Cleanup on error
+                            // Cleanup on error: release the library instance before the library is finalized and unloaded
                             if (!_initialized)
+                            {
+                                if (_sdpv2LibraryInstance != null)
+                                    Marshal.ReleaseComObject(_sdpv2LibraryInstance);
+                                _sdpv2LibraryInstance = null;
                                 _finalizeLibraryFunction?.Invoke();
+                            }
                         }
                     }
                     finally
@@ -153,38 +159,48 @@ namespace sdpv2.api
         {
             return await Task.Run(() =>
             {
-                lock (_lockObject)
+                // Wait for the library calls in progress before the library is released
+                _libraryCallsLock.EnterWriteLock();
+
+                try
                 {
-                    if (_initialized == false)
+                    lock (_lockObject)
                     {
-                        _logger?.Warn("SDPv2 API is not initialized. Cannot uninitialize.");
-                        return false;
+                        if (_initialized == false)
+                        {
+                            _logger?.Warn("SDPv2 API is not initialized. Cannot uninitialize.");
+                            return false;
+                        }
+
+                        finalizeEvents();
+
+                        if (_eventsManager != null)
+                        {
+                            Marshal.ReleaseComObject(_eventsManager);
+                            _eventsManager = null;
+                        }
+
+                        if (_sdpv2LibraryInstance != null)
+                        {
+                            Marshal.ReleaseComObject(_sdpv2LibraryInstance);
+                            _sdpv2LibraryInstance = null;
+                        }
+
+                        if (_finalizeLibraryFunction != null)
+                        {
+                            int status = _finalizeLibraryFunction();
+                            _logger?.Info($"{nameof(functions.sdpv2_finalizeLibrary)} status: {status}");
+                        }
+
+                        Unload();
+
+                        _initialized = false;
+                        return true;
                     }
-
-                    finalizeEvents();
-
-                    if (_eventsManager != null)
-                    {
-                        Marshal.ReleaseComObject(_eventsManager);
-                        _eventsManager = null;
-                    }
-
-                    if (_sdpv2LibraryInstance != null)
-                    {
-                        Marshal.ReleaseComObject(_sdpv2LibraryInstance);
-                        _sdpv2LibraryInstance = null;
-                    }
-
-                    if (_finalizeLibraryFunction != null)
-                    {
-                        int status = _finalizeLibraryFunction();
-                        _logger?.Info($"{nameof(functions.sdpv2_finalizeLibrary)} status: {status}");
-                    }
-
-                    Unload();
-
-                    _initialized = false;
-                    return true;
+                }
+                finally
+                {
+                    _libraryCallsLock.ExitWriteLock();
                 }
             });
         }
@@ -202,6 +218,7 @@ namespace sdpv2.api
             {
                 ISdpV2Library? library = null;
 
+                _libraryCallsLock.EnterReadLock();
                 lock (_lockObject)
                 {
                     library = _sdpv2LibraryInstance;
@@ -209,6 +226,7 @@ namespace sdpv2.api
 
                 if (library == null)
                 {
+                    _libraryCallsLock.ExitReadLock();
                     _logger?.Error("Connect: library instance is not available");
                     return false;
                 }
@@ -226,6 +244,7 @@ namespace sdpv2.api
                 finally
                 {
                     library = null;
+                    _libraryCallsLock.ExitReadLock();
                 }
             });
         }
@@ -241,6 +260,7 @@ namespace sdpv2.api
             {
                 ISdpV2Library? library = null;
 
+                _libraryCallsLock.EnterReadLock();
                 lock (_lockObject)
                 {
                     library = _sdpv2LibraryInstance;
@@ -248,6 +268,7 @@ namespace sdpv2.api
 
                 if (library == null)
                 {
+                    _libraryCallsLock.ExitReadLock();
                     _logger?.Error("Reconnect: library instance is not available");
                     return false;
                 }
@@ -261,6 +282,10 @@ namespace sdpv2.api
                 {
                     _logger?.Error(ex, $"Reconnect: failed. Status: {ex.HResult}");
                     return false;
+                }
+                finally
+                {
+                    _libraryCallsLock.ExitReadLock();
                 }
             });
         }
@@ -276,6 +301,7 @@ namespace sdpv2.api
             {
                 ISdpV2Library? library = null;
 
+                _libraryCallsLock.EnterReadLock();
                 lock (_lockObject)
                 {
                     library = _sdpv2LibraryInstance;
@@ -283,6 +309,7 @@ namespace sdpv2.api
 
                 if (library == null)
                 {
+                    _libraryCallsLock.ExitReadLock();
                     _logger?.Error("Disconnect: library instance is not available");
                     return false;
                 }
@@ -300,6 +327,7 @@ namespace sdpv2.api
                 finally
                 {
                     library = null;
+                    _libraryCallsLock.ExitReadLock();
                 }
             });
         }
