@@ -1,5 +1,5 @@
 // Loads an SDPv2 native library through SdpV2API, connects with the given params and prints its events.
-// Usage: dotnet run --project 002_sdpv2/example -- <full path of the SDPv2 library> <params.json>
+// Usage: dotnet run --project sdpv2/example -- <full path of the SDPv2 library> <params.json>
 using NLog;
 using sdpv2.api;
 using sdpv2.api.model;

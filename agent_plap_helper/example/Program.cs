@@ -1,5 +1,5 @@
 // Installs the PLAP provider into the registry stand-in, prints what it wrote, then uninstalls it.
-// Usage: dotnet run --project 001_agentplaphelper/example -- <libraryPath> <componentName> <logsFolderPath>
+// Usage: dotnet run --project agent_plap_helper/example -- <libraryPath> <componentName> <logsFolderPath>
 using agent_plap_helper.plap_installer;
 using Microsoft.Win32;
 using NLog;
