@@ -18,13 +18,13 @@ namespace sdpv2.api.constants
 
         private static int HRESULT_SEVERITY([In] int value)
         {
-            return (int)((value >> 31) & 0x1);
+            return (value >> 31) & 0x1;
         }
 
         
         private static int HRESULT_FACILITY([In] int value)
         {
-            return (int)((value >> 16) & 0x1fff);
+            return (value >> 16) & 0x1fff;
         }
 
 
